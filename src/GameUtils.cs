@@ -195,8 +195,7 @@ public class GameUtils
     /// <summary>
     /// Reads config\trigger\localGameConfigNew.json under the app directory, creating the folder if
     /// absent. With several matching GameId entries, the last one wins. No match, or a file that
-    /// deserializes to null, gives an empty string. Malformed JSON throws from DeserializeObject,
-    /// which is outside the try.
+    /// deserializes to null or is malformed, gives an empty string.
     /// </summary>
     public static string GetOnlyLocalGamePath(int game)
     {
@@ -212,9 +211,9 @@ public class GameUtils
         GameListTriggerModel[] gameListModelArray = null;
         if (File.Exists(localGameConfigPath))
         {
-            gameListModelArray = JsonConvert.DeserializeObject<GameListTriggerModel[]>(File.ReadAllText(localGameConfigPath));
             try
             {
+                gameListModelArray = JsonConvert.DeserializeObject<GameListTriggerModel[]>(File.ReadAllText(localGameConfigPath));
                 foreach (GameListTriggerModel model in gameListModelArray)
                 {
                     if (model.GameId == game) {
@@ -283,13 +282,12 @@ public class GameUtils
 
     public static bool IsGameModInstalledType1(int GameId)
     {
-        return File.Exists(GetGameModInstallFolder(GameId));
+        return Directory.Exists(GetGameModInstallFolder(GameId));
     }
 
     /// <summary>
-    /// True when the local version file is missing or empty, or when remoteVersion sorts after its
-    /// first line. The order is string order, not numeric: remote "1.10" against local "1.9" gives
-    /// false.
+    /// True when the local version file is missing or empty, or when remoteVersion is a newer
+    /// version number than its first line: remote "1.10" against local "1.9" gives true.
     /// </summary>
     public static bool IsGameModUpdate(string localVersionFile, string remoteVersion)
     {
@@ -301,7 +299,7 @@ public class GameUtils
         StreamReader sr = new StreamReader(localVersionFile);
         string localVersion = sr.ReadLine();
         sr.Close();
-        if (remoteVersion.CompareTo(localVersion) > 0)
+        if (string.IsNullOrEmpty(localVersion) || new Version(remoteVersion) > new Version(localVersion))
         {
             return true;
         }

@@ -106,7 +106,8 @@ namespace DualSenseUDP
         {
             while (true)
             {
-                if (kill) {
+                // A tracked game's check runs once more after kill, so its companion is killed.
+                if (kill && currntGame == GameConstance.GAME_NONE) {
                     break;
                 }
                 if (currntGame == GameConstance.GAME_NONE)
