@@ -50,12 +50,11 @@ namespace DualSenseUDP.Tests
             return File.ReadAllText("/proc/" + Process.GetProcessesByName(processName)[0].Id + "/cmdline").Split('\0').Skip(1).ToArray();
         }
 
-        private string Cyberpunk()
+        private void Cyberpunk()
         {
             string game = Path.Combine(stand.Root, "Cyberpunk 2077");
             stand.LocalConfig("[{\"GameId\":1,\"GamePath\":\"" + game + "\"}]");
             Stand.Sleep(game + "/bin/x64/plugins/cyber_engine_tweaks/mods/DualSense Support/config/CyberpunkUDP.exe");
-            return game;
         }
 
         [Fact]
