@@ -63,8 +63,8 @@ namespace DualSenseUDP
 
 
 		/// <summary>
-		/// Any exception, such as the port already being in use, is logged and ends the listener;
-		/// nothing restarts it.
+		/// Any exception, such as the port already being in use, is logged and ends the listener,
+		/// closing its socket; nothing restarts it.
 		/// </summary>
 		private static async Task StartListen(int portNumber)
         {
@@ -88,13 +88,16 @@ namespace DualSenseUDP
                     var receivedResults = await udpClient.ReceiveAsync();
                     // Datagrams are decoded as ASCII, so any non-ASCII byte becomes '?'.
                     Packet packet = Triggers.JsonToPacket(Encoding.ASCII.GetString(receivedResults.Buffer));
-                    if (triggerValueListener != null)
-                        triggerValueListener.onTriggerValue(packet);
+                    TriggerValueListener listener = triggerValueListener;
+                    if (listener != null)
+                        listener.onTriggerValue(packet);
                 }
             }
             catch (Exception e)
             {
                 Console.WriteLine("udp ex:" + e.Message);
+                udpClient?.Close();
+                udpClient = null;
             }
         }
 
