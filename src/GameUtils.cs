@@ -19,8 +19,7 @@ public class GameUtils
             Registry.CurrentUser.OpenSubKey("SOFTWARE\\Valve\\Steam\\");
         if (key != null)
         {
-            string path = (string)key.GetValue("SteamPath");
-            return path;
+            return (string)key.GetValue("SteamPath");
         }
         return "";
     }
