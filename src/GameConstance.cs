@@ -11,5 +11,5 @@ public class GameConstance
     public static string STEAM_GAME_CYBERPUNK_APP_ID = "1091500";
     public static string STEAM_GAME_FORZA_APP_ID = "1551360";
     public static string STEAM_GAME_RDR2_APP_ID = "1174180";
-    public static string STEAM_GAME_GTA5_APP_ID = "1174180"; //替代Rdr2
+    public static string STEAM_GAME_GTA5_APP_ID = STEAM_GAME_RDR2_APP_ID; //替代Rdr2
 }
