@@ -16,9 +16,9 @@ namespace DualSenseUDP.Tests
 {
     /// <summary>
     /// The listener and watcher are static and start once a process, and kill ends them: these tests
-    /// run in name order, as the host app would call them.
+    /// run in the order they are written, as the host app would call them.
     /// </summary>
-    [TestCaseOrderer("DualSenseUDP.Tests.ByName", "DualSenseUDP.Tests")]
+    [TestCaseOrderer("DualSenseUDP.Tests.InOrderWritten", "DualSenseUDP.Tests")]
     [Collection("Stand")]
     public class DualSenseUdpTests : IDisposable
     {
@@ -58,7 +58,7 @@ namespace DualSenseUDP.Tests
         }
 
         [Fact]
-        public void Job1PacketsOnThePortReachTheFirstListener()
+        public void PacketsOnThePortReachTheFirstListener()
         {
             Listener other = new Listener();
             DualSenseUdp.EnableDualSense(Port + 1, other);
@@ -72,7 +72,7 @@ namespace DualSenseUDP.Tests
         }
 
         [Fact]
-        public void Job2SetListennerSendsTheNextPacketsToTheNewListener()
+        public void SetListennerSendsTheNextPacketsToTheNewListener()
         {
             Listener second = new Listener();
             DualSenseUdp.setListenner(second);
@@ -84,7 +84,7 @@ namespace DualSenseUDP.Tests
         }
 
         [Fact]
-        public void Job3CompanionStartsWith7878RestartsAndDiesWithTheGame()
+        public void CompanionStartsWith7878RestartsAndDiesWithTheGame()
         {
             Cyberpunk();
             Process game = stand.Game("Cyberpunk2077");
@@ -100,7 +100,7 @@ namespace DualSenseUDP.Tests
         }
 
         [Fact]
-        public void Job3TracksOneGameAtATime()
+        public void TracksOneGameAtATime()
         {
             string rdr2 = Path.Combine(stand.Root, "Red Dead Redemption 2");
             stand.LocalConfig("[{\"GameId\":3,\"GamePath\":\"" + rdr2 + "\"}]");
@@ -120,7 +120,7 @@ namespace DualSenseUDP.Tests
         }
 
         [Fact]
-        public void Job4KillEndsTheWatcherWithItsCompanionAndTheListenerAfterOneDatagram()
+        public void KillEndsTheWatcherWithItsCompanionAndTheListenerAfterOneDatagram()
         {
             Cyberpunk();
             stand.Game("Cyberpunk2077");
@@ -154,11 +154,11 @@ namespace DualSenseUDP.Tests
         }
     }
 
-    public class ByName : ITestCaseOrderer
+    public class InOrderWritten : ITestCaseOrderer
     {
         public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
         {
-            return testCases.OrderBy(testCase => testCase.TestMethod.Method.Name, StringComparer.Ordinal);
+            return testCases.OrderBy(testCase => ((IReflectionMethodInfo)testCase.TestMethod.Method).MethodInfo.MetadataToken);
         }
     }
 }

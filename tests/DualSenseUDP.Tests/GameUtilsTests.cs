@@ -28,7 +28,7 @@ namespace DualSenseUDP.Tests
         }
 
         [Fact]
-        public void Job5GameFolderFromTheLastLocalEntryElseTheFirstSteamLibraryHoldingIt()
+        public void GameFolderFromTheLastLocalEntryElseTheFirstSteamLibraryHoldingIt()
         {
             string[] libraries = { Library("a"), Library("b", "Red Dead Redemption 2"), Library("c", "Red Dead Redemption 2", "Cyberpunk 2077") };
             Assert.Equal(stand.Steam(libraries), GameUtils.GetSteamPath());
@@ -54,7 +54,7 @@ namespace DualSenseUDP.Tests
         }
 
         [Fact]
-        public void Job6RunningGamesAndCompanionsAreSeenByProcessName()
+        public void RunningGamesAndCompanionsAreSeenByProcessName()
         {
             Func<bool>[] checks = { GameUtils.IsCyberpunkRunning, GameUtils.IsCyberpunkModRunning, GameUtils.IsForzaRunning, GameUtils.IsForzaModRunning, GameUtils.IsRDR2Running, GameUtils.IsRDR2ModRunning, () => GameUtils.IsGameModRunning("RDR2Udp") };
             Process[] processes = new[] { "Cyberpunk2077", "CyberpunkUDP", "ForzaHorizon 5", "ForzaDualSense", "RDR2", "RDR2Udp" }.Select(stand.Game).ToArray();
@@ -68,7 +68,7 @@ namespace DualSenseUDP.Tests
         }
 
         [Fact]
-        public void Job7ModsAreInstalledWhereTheGameFoldersHoldThem()
+        public void ModsAreInstalledWhereTheGameFoldersHoldThem()
         {
             string cyberpunk = Path.Combine(stand.Root, "Cyberpunk 2077");
             string rdr2 = Path.Combine(stand.Root, "Red Dead Redemption 2");
@@ -88,7 +88,7 @@ namespace DualSenseUDP.Tests
         }
 
         [Fact]
-        public void Job8AnUpdateIsNeededWithoutALocalVersionOrForANewerVersionNumber()
+        public void AnUpdateIsNeededWithoutALocalVersionOrForANewerVersionNumber()
         {
             string file = GameUtils.GetModVersionFullName(stand.Root, "Game", "/version.txt");
             Assert.Equal(stand.Root + "/version.txt", file);
